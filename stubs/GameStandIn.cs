@@ -138,7 +138,7 @@ namespace Verse
         {
             if (++ticksGame % 250 != 0) return;
             foreach (var t in things.ToList())
-                if (t.Spawned && t.def.tickerType == TickerType.Rare) t.TickRare();
+                if (t.def.tickerType == TickerType.Rare) t.TickRare();
         }
     }
 

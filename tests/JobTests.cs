@@ -95,6 +95,7 @@ public class JobTests
     {
         foreach (var (higher, room, on) in new[] { (true, 21.5f, true), (true, 21f, false), (false, 21f, false), (false, 20.5f, true) })
         {
+            map = new Map(9);
             var sensor = Spawn<Building_TempSensor>("LGM_TempSensor");
             sensor.triggerIfHigher = higher;
             map.temperature = room;
@@ -102,7 +103,6 @@ public class JobTests
             Host.RareTickAt(map, 0);
             Assert.Equal(on, sensor.GetComp<CompFlickable>().SwitchIsOn);
             Assert.Equal(on ? 0 : 1, map.powerNetManager.rebuilds);
-            map = new Map(9);
         }
     }
 
