@@ -116,10 +116,10 @@ public class JobTests
         slider.Confirm(-10);
         Assert.Equal("Set: -10.0°C", slider.textGetter(-10));
         Assert.Equal(-10f, sensor.targetTemp);
-        Assert.Same(GateIcons.IconComfespm[1], Host.Button(sensor, 1).icon);
+        Assert.Same(GateIcons.SensorIcons[1], Host.Button(sensor, 1).icon);
         Host.Button(sensor, 1).action();
         Assert.False(sensor.triggerIfHigher);
-        Assert.Same(GateIcons.IconComfespm[0], Host.Button(sensor, 1).icon);
+        Assert.Same(GateIcons.SensorIcons[0], Host.Button(sensor, 1).icon);
     }
 
     [Fact]
@@ -154,7 +154,7 @@ public class JobTests
         Host.OpenSlider(sensor, 0).Confirm(510);
         Assert.Equal(510 / 1440f, sensor.startTime);
         Assert.Equal("On at: 08:30", Host.OpenSlider(sensor, 0).textGetter(510));
-        Assert.Same(GateIcons.IconComfespm[2], Host.Button(sensor, 1).icon);
+        Assert.Same(GateIcons.SensorIcons[2], Host.Button(sensor, 1).icon);
     }
 
     [Fact]
@@ -190,7 +190,7 @@ public class JobTests
             Assert.NotNull(Host.Spawn(new Map(3), def.defName, new IntVec3(1, 0, 1)).Graphic.texture);
         }
         Assert.Equal(new[] { typeof(CompPowerTransmitter), typeof(CompFlickable) }, LoadedModManager.Def("LGM_TimeSensor").comps.Select(c => c.compClass));
-        Assert.All(GateIcons.Icons.Concat(GateIcons.IconComfespm), Assert.NotNull);
+        Assert.All(GateIcons.Icons.Concat(GateIcons.SensorIcons), Assert.NotNull);
         Assert.NotNull(Host.Button(Spawn<Thing>("LGM_TempSensor"), 0).icon);
         Assert.Empty(Log.errors);
         var code = string.Concat(Directory.GetFiles(Path.Combine(LoadedModManager.root, "src/LogicGatesMod")).Select(File.ReadAllText));

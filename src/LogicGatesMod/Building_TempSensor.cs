@@ -81,7 +81,7 @@ namespace LogicGatesMod
             modeCmd.defaultDesc = "LGM.ActivationMode.Desc".Translate();
             // Index 1 shows the higher-than icon and 0 the lower-than one, reflecting the current
             // direction.
-            modeCmd.icon = GateIcons.IconComfespm[this.triggerIfHigher ? 1 : 0];
+            modeCmd.icon = GateIcons.SensorIcons[this.triggerIfHigher ? 1 : 0];
             modeCmd.action = this.ToggleMode;
             yield return modeCmd;
         }

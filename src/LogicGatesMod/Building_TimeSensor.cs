@@ -84,7 +84,7 @@ namespace LogicGatesMod
             {
                 defaultLabel = "LGM.ActivationTime".Translate(),
                 defaultDesc = "LGM.ActivationDuration".Translate(),
-                icon = GateIcons.IconComfespm[0],
+                icon = GateIcons.SensorIcons[0],
                 action = this.OpenStartSlider
             };
             yield return startCmd;
@@ -95,7 +95,7 @@ namespace LogicGatesMod
             {
                 defaultLabel = "LGM.DeactivationTime".Translate(),
                 defaultDesc = "LGM.DeactivationDuration".Translate(),
-                icon = GateIcons.IconComfespm[2],
+                icon = GateIcons.SensorIcons[2],
                 action = this.OpenStopSlider
             };
             yield return stopCmd;

@@ -15,7 +15,7 @@ namespace LogicGatesMod
         public static readonly Texture2D[] Icons = Enum.GetNames(typeof(Building_LogicGate.GateMode))
             .Select(mode => ContentFinder<Texture2D>.Get("UI/Gates/" + mode, true)).ToArray();
 
-        public static readonly Texture2D[] IconComfespm = Enumerable.Range(0, 3)
-            .Select(i => ContentFinder<Texture2D>.Get("UI/Commands/Comfespm" + i, true)).ToArray();
+        public static readonly Texture2D[] SensorIcons = Enumerable.Range(0, 3)
+            .Select(i => ContentFinder<Texture2D>.Get("UI/Commands/Sensor" + i, true)).ToArray();
     }
 }
