@@ -25,7 +25,7 @@ namespace LogicGatesMod
         private bool lastState = false;
         private CompPowerTrader powerComp;
 
-        private const float WattsToWattDaysPerTick = 60000f;
+        private const float WattDaysPerTickToWatts = 60000f;
 
         public override Graphic Graphic => base.DefaultGraphic;
 
@@ -93,7 +93,7 @@ namespace LogicGatesMod
             {
                 if (things[i] == this) continue;
                 var comp = things[i].TryGetComp<CompPower>();
-                if (comp?.PowerNet != null) return comp.PowerNet.CurrentEnergyGainRate() * WattsToWattDaysPerTick;
+                if (comp?.PowerNet != null) return comp.PowerNet.CurrentEnergyGainRate() * WattDaysPerTickToWatts;
             }
             return 0f;
         }
