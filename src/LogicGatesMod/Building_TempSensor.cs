@@ -56,7 +56,7 @@ namespace LogicGatesMod
             // so 21.7 opens at 21. Each change writes the target directly.
             Find.WindowStack.Add(new Dialog_Slider(
                 (val) => "LGM.Set".Translate() + ": " + ((float)val).ToStringTemperature("F1"),
-                -50, 100, (val) => { this.targetTemp = (float)val; }, (int)this.targetTemp, 1f));
+                -50, 100, (val) => { this.targetTemp = val; }, (int)this.targetTemp, 1f));
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace LogicGatesMod
             yield return setupCmd;
 
             var modeCmd = new Command_Action();
-            modeCmd.defaultLabel = "LGM.ActivationMode".Translate(); ;
+            modeCmd.defaultLabel = "LGM.ActivationMode".Translate();
             modeCmd.defaultDesc = "LGM.ActivationMode.Desc".Translate();
             // Index 1 shows the higher-than icon and 0 the lower-than one, reflecting the current
             // direction.

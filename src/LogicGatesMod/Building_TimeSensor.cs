@@ -67,38 +67,36 @@ namespace LogicGatesMod
             // 1440, so 510 saves about 0.354 and shows 08:30. Reopening rounds back to the same
             // minute.
             int initialVal = Mathf.RoundToInt(startTime * 1440f);
-            Find.WindowStack.Add(new Dialog_Slider((val) => "LGM.OnTime".Translate() + $": {(val / 60):D2}:{(val % 60):D2}", 0, 1439, (val) => { this.startTime = (float)val / 1440f; }, initialVal, 1f));
+            Find.WindowStack.Add(new Dialog_Slider((val) => "LGM.OnTime".Translate() + $": {(val / 60):D2}:{(val % 60):D2}", 0, 1439, (val) => { this.startTime = val / 1440f; }, initialVal, 1f));
         }
 
         private void OpenStopSlider()
         {
             int initialVal = Mathf.RoundToInt(stopTime * 1440f);
             // Same minute scale as the start slider, writing the stop bound instead.
-            Find.WindowStack.Add(new Dialog_Slider((val) => "LGM.OffTime".Translate() + $": {(val / 60):D2}:{(val % 60):D2}", 0, 1439, (val) => { this.stopTime = (float)val / 1440f; }, initialVal, 1f));
+            Find.WindowStack.Add(new Dialog_Slider((val) => "LGM.OffTime".Translate() + $": {(val / 60):D2}:{(val % 60):D2}", 0, 1439, (val) => { this.stopTime = val / 1440f; }, initialVal, 1f));
         }
         public override IEnumerable<Gizmo> GetGizmos()
         {
             foreach (var g in base.GetGizmos()) yield return g;
 
-            var startCmd = new Command_Action
+            yield return new Command_Action
             {
                 defaultLabel = "LGM.ActivationTime".Translate(),
                 defaultDesc = "LGM.ActivationDuration".Translate(),
                 icon = GateIcons.SensorIcons[0],
                 action = this.OpenStartSlider
             };
-            yield return startCmd;
 
             // The start and stop buttons use icons 0 and 2 of the set the temperature sensor also
             // draws from.
-            var stopCmd = new Command_Action
+            yield return new Command_Action
             {
                 defaultLabel = "LGM.DeactivationTime".Translate(),
                 defaultDesc = "LGM.DeactivationDuration".Translate(),
                 icon = GateIcons.SensorIcons[2],
                 action = this.OpenStopSlider
             };
-            yield return stopCmd;
         }
     }
 }
