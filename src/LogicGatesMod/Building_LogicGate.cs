@@ -66,7 +66,7 @@ namespace LogicGatesMod
             // R = 30 outputs 50. Under AND, both of these give 0.
             if (powerComp != null)
             {
-                // On force la sortie au niveau d'un o?ud (max(L, R, 50W))
+                // On force la sortie au niveau d'un nœud (max(L, R, 50W))
                 powerComp.PowerOutput = result ? Mathf.Max(powerL, Mathf.Max(powerR, 50f)) : 0f;
 
                 // Nets are rebuilt only on a flip; level changes while the state holds just update
@@ -118,7 +118,7 @@ namespace LogicGatesMod
         {
             return base.GetInspectString() + "\n" +
                    "LGM.Logic".Translate() + $": {currentMode}" + "\n" +
-                   // Format F0 : Arrondit la puissance sans d?cimale
+                   // Format F0 : Arrondit la puissance sans décimale
                    "LGM.InL".Translate() + $": {powerL:F0}W | " + "LGM.InR".Translate() + $": {powerR:F0}W" + "\n" +
                    "LGM.Result".Translate() + $": {(lastState ? "LGM.On".Translate() : "LGM.Off".Translate())} (" + "LGM.Output".Translate() + $": {powerComp.PowerOutput:F0}W)";
         }
